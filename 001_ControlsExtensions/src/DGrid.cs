@@ -1,0 +1,297 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Shapes;
+
+namespace ControlsExtensions
+{
+    public class DGrid
+    {
+        DataGridLength dataGridColumnWidth_;
+        public DataGridLength dataGridColumnWidth
+        {
+            get { return dataGridColumnWidth_; }
+            set { dataGridColumnWidth_ = value; }
+        }
+        public DataGridEx dataGrid;
+        Canvas myCanvas;
+        public DGridCollection DGridColumns { get; set; }
+        public DGridCollection DGridRows { get; set; }
+
+        public double totalWidth
+        {
+            get
+            {
+                double width = 0;
+                for (int i = 0; i < dataGrid.Columns.Count; i++)
+                {
+                    var column = dataGrid.Columns[i];
+                    width += column.Width.DisplayValue;
+                }
+                return width;
+            }
+        }
+        public double totalHeight
+        {
+            // The dpiFactor is subtracted so column lines end where the last row line sits: 5 rows
+            // of 20 give 100 minus dpiFactor, matching row 4.
+            get { return dataGrid.Items.Count * dataGrid.RowHeight - GeneralHelpers.Crisp.dpiFactor; }
+        }
+
+        double headerHeight;
+
+        SolidColorBrush gridBrush = new SolidColorBrush(Color.FromArgb(255, 255, 30, 30));
+
+        public DGrid(DataGridEx dataGrid, Canvas myCanvas)
+        {
+            this.myCanvas = myCanvas;
+            // A zero-sized canvas keeps its red background invisible, while lines still draw
+            // beyond its bounds because Canvas does not clip by default.
+            myCanvas.Width = 0;
+            myCanvas.Height = 0;
+            myCanvas.Background = new SolidColorBrush(Colors.Red);
+            // Left/top alignment anchors line coordinates at the top-left corner of the canvas's
+            // layout slot.
+            myCanvas.HorizontalAlignment = HorizontalAlignment.Left;
+            myCanvas.VerticalAlignment = VerticalAlignment.Top;
+            this.dataGrid = dataGrid;
+            // The collections below are created before any layout pass raises this event.
+            dataGrid.LayoutUpdated += new EventHandler(dataGrid_LayoutUpdated);
+
+            GeneralHelpers.Crisp.setElementCrisp(myCanvas);
+            DGridColumns = new DGridCollection();
+            DGridRows = new DGridCollection();
+        }
+
+        /// <summary>
+        /// Widths are rounded first so the column positions below use the rounded values.
+        /// </summary>
+        private void dataGrid_LayoutUpdated(object sender, EventArgs e)
+        {
+            for (int i = 0; i < dataGrid.Columns.Count; i++)
+            {
+                var column = dataGrid.Columns[i];
+                // A changed width causes another layout pass; the passes settle once roundToDpi
+                // returns the width it is given.
+                column.Width = new DataGridLength(GeneralHelpers.Crisp.roundToDpi(column.Width.DisplayValue));
+            }
+
+            // Lines are only ever added; surplus ones are hidden.
+            adjustRowColNumber(dataGrid.Columns.Count, dataGrid.Items.Count);
+            double[] columnsLocations = getDataGridColumnsLocations();
+            // There is one position per column, and adjustRowColNumber has just made at least that
+            // many column lines.
+            for (int col = 0; col < columnsLocations.Length; col++)
+                DGridColumns[col].Column.position = columnsLocations[col];
+
+            for (int row = 0; row < dataGrid.Items.Count; row++)
+                DGridRows[row].Row.position = dataGrid.RowHeight * (row + 1) - GeneralHelpers.Crisp.dpiFactor;
+
+            DGridColumns.totalHeight = totalHeight;
+            DGridRows.totalWidth = totalWidth;
+        }
+
+        /// <summary>
+        /// Grows each collection to at least the given count, then shows exactly that many lines.
+        /// </summary>
+        private void adjustRowColNumber(int ColCount, int RowCount)
+        {
+            // adjust columns
+            for (int cCount = DGridColumns.Count; cCount < ColCount; cCount++)
+                DGridColumns.addToCollection(new DGridColumn(), myCanvas, gridBrush);
+            DGridColumns.showFirstGridLines(ColCount);
+
+            // adjust rows
+            for (int rCount = DGridRows.Count; rCount < RowCount; rCount++)
+                DGridRows.addToCollection(new DGridRow(), myCanvas, gridBrush);
+            DGridRows.showFirstGridLines(RowCount);
+        }
+
+        // return an array containing locations of delimeters
+        double[] getDataGridColumnsLocations()
+        {
+            double[] colWidths = new double[dataGrid.Columns.Count];
+
+            for (int i = 0; i < dataGrid.Columns.Count; i++)
+            {
+                DataGridColumn c = dataGrid.Columns[i];
+                // Indexed by DisplayIndex, which runs 0 to Count-1, so lines follow the on-screen
+                // column order.
+                colWidths[c.DisplayIndex] = c.Width.DisplayValue;
+            }
+
+            // The running sum gives right edges: widths 50, 80, 30 give 50, 130, 160.
+            double[] positions = new double[dataGrid.Columns.Count];
+            double wd = 0;
+            for (int i = 0; i < dataGrid.Columns.Count; i++)
+            {
+                wd += colWidths[i];
+                positions[i] = wd;
+            }
+            return positions;
+        }
+
+        #region Grid Lines
+
+        public abstract class GridLine
+        {
+            public double width;
+            public double height;
+
+            public GridLine()
+            {
+                this.line = new Line();
+            }
+            public DGridRow Row
+            {
+                get { return this as DGridRow; }
+            }
+
+            public DGridColumn Column
+            {
+                get { return this as DGridColumn; }
+            }
+            public Line line { get; set; }
+            /// <summary>
+            /// A WPF element can have only one parent, so this must run once per line.
+            /// </summary>
+            public GridLine addLineToCanvas(Canvas myCanvas, SolidColorBrush gridBrush)
+            {
+                line.Stroke = gridBrush;
+                line.StrokeThickness = GeneralHelpers.Crisp.dpiFactor;
+                myCanvas.Children.Add(line);
+                return this;
+            }
+        }
+        /// <summary>
+        /// Vertical line: X1 and X2 hold position, Y1 holds totalHeight and Y2 stays 0.
+        /// </summary>
+        public class DGridColumn : GridLine
+        {
+            public double totalHeight
+            {
+                get { return 0; }
+                set
+                {
+                    line.Y1 = value;
+                }
+            }
+            public double position
+            {
+                get { return line.X1; }
+                set
+                {
+                    line.X1 = line.X2 = value;
+                }
+            }
+        }
+        /// <summary>
+        /// Horizontal line: Y1 and Y2 hold position, X1 stays 0 and X2 holds totalWidth.
+        /// </summary>
+        public class DGridRow : GridLine
+        {
+            public double totalWidth
+            {
+                get { return 0; }
+                set
+                {
+                    line.X2 = value;
+                }
+            }
+            public double position
+            {
+                get { return line.Y1; }
+                set
+                {
+                    line.Y1 = line.Y2 = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Holds only columns or only rows: totalHeight and positions cast to DGridColumn,
+        /// totalWidth to DGridRow.
+        /// </summary>
+        public class DGridCollection : List<GridLine>
+        {
+            #region totalHeight
+
+            double totalHeight_;
+            public double totalHeight
+            {
+                get { return totalHeight_; }
+                set
+                {
+                    totalHeight_ = value;
+                    // Lines are updated only when the total differs from the last one pushed.
+                    if (totalHeight_ != totalHeightPrv)
+                    {
+                        foreach (DGridColumn t in this) t.totalHeight = totalHeight_;
+                        totalHeightPrv = totalHeight_;
+                    }
+                }
+            }
+            double totalHeightPrv;
+            #endregion
+
+            #region totalWidth
+
+            double totalWidth_;
+            public double totalWidth
+            {
+                get { return totalWidth_; }
+                set
+                {
+                    totalWidth_ = value;
+                    if (totalWidth_ != totalWidthPrv)
+                    {
+                        foreach (DGridRow t in this) t.totalWidth = totalWidth_;
+                        totalWidthPrv = totalWidth_;
+                    }
+                }
+            }
+            double totalWidthPrv;
+            #endregion
+
+            public double[] positions
+            {
+                get
+                {
+                    double[] p = new double[Count];
+                    int i = 0;
+                    foreach (DGridColumn t in this) p[i++] = t.line.X1;
+                    return p;
+                }
+            }
+
+            public bool DidRowCountChange(DataGrid dg)
+            {
+                return !(Count == dg.Items.Count);
+            }
+
+            #region Populating Collection
+
+            public void addToCollection(GridLine gridLine, Canvas myCanvas, SolidColorBrush gridBrush)
+            {
+                gridLine.addLineToCanvas(myCanvas, gridBrush);
+                this.Add(gridLine);
+            }
+
+            /// <summary>
+            /// n must not exceed Count; hidden lines stay on the canvas for reuse.
+            /// </summary>
+            public void showFirstGridLines(int n)
+            {
+                for (int i = n; i < Count; i++)
+                    this[i].line.Visibility = Visibility.Hidden;
+                for (int i = 0; i < n; i++)
+                    this[i].line.Visibility = Visibility.Visible;
+            }
+            #endregion
+        }
+
+        #endregion
+    }
+}
