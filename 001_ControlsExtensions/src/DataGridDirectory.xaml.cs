@@ -12,7 +12,7 @@ namespace ControlsExtensions
     /// <summary>
     /// Resource dictionary code-behind that handles events for data grid cells and rows.
     /// </summary>
-    public class DataGridExDirectory : ResourceDictionary
+    public partial class DataGridExDirectory : ResourceDictionary
 	{
 		private System.Windows.Controls.DataGrid dg;
 		private static System.Windows.Controls.Canvas gridLinesCanvas;

@@ -422,6 +422,15 @@ namespace ReturnGraph
         }
 
         /// <summary>
+        /// true while the mouse is over the display
+        /// </summary>
+        public bool testOntop()
+        {
+            Point p = Mouse.GetPosition(this);
+            return p.X >= 0 && p.Y >= 0 && p.X <= ActualWidth && p.Y <= ActualHeight;
+        }
+
+        /// <summary>
         /// hide the cursors from the display
         /// </summary>
         public void hideCursors()

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using ReturnGraph.Scales;
-using ReturnGraph.Formaters;
 using ReturnGraph.Helpers;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 
-namespace ReturnGraph.Helpers
+namespace GeneralHelpers
 {
     public static class ResourceHelper
     {
