@@ -15,48 +15,6 @@ using NetFinanceData.Servers;
 
 namespace Calnedex
 {
-    /// <summary>
-    /// Interaction logic for OptionViewPage.xaml
-    /// </summary>
-    public partial class OptionViewPage : UserControl
-    {
-        #region server
-        public Server server
-        {
-            get { return (Server)GetValue(serverProperty); }
-            set { SetValue(serverProperty, value); }
-        }
-
-        // Using a DependencyProperty as the backing store for server.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty serverProperty =    DependencyProperty.Register("server", typeof(Server), typeof(OptionViewPage), new UIPropertyMetadata(null, (d, e) => OnServerChanged(d, e)));
-
-        /// <summary>
-        /// when server changes we need to unhook locally cached positions
-        /// </summary>
-        /// <param name="d"></param>
-        /// <param name="e"></param>
-        private static void OnServerChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            OptionViewPage myOptionViewPage = (OptionViewPage)d;
-            myOptionViewPage.display.cleanStrategyCache();
-        }
-        #endregion server
-
-
-
-        #region strategy Item implrmentation
-        public StrategyItemsCollection strategyItems
-        {
-            get { return (StrategyItemsCollection)GetValue(strategyItemsProperty); }
-            set { SetValue(strategyItemsProperty, value); }
-        }
-
-        // Using a DependencyProperty as the backing store for strategyItems.  This enables animation, styling, binding, etc...
-        public static readonly DependencyProperty strategyItemsProperty = DependencyProperty.Register("strategyItems", typeof(StrategyItemsCollection), typeof(OptionViewPage), new UIPropertyMetadata(null, (d, e) => onStrategyItemsChanged(d, e)));
-        #endregion strategy Item implrmentation
-
-    }
-
     #region Converters
     /// <summary>
     /// red brush for a non positive size

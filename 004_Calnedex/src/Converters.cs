@@ -80,7 +80,7 @@ namespace Calnedex
       {
         result = "good.png";
       }
-      else if (state == StrategyItemsCollection.UpdateState.Busy)
+      else if (state == StrategyItemsCollection.UpdateState.InProgess)
       {
         result = "question.png";
       }

@@ -250,6 +250,14 @@ namespace Calnedex {
         public void itemHover(object sender, MouseEventArgs e) {
         }
 
+        /// <summary>
+        /// true while the mouse is over the toolbox
+        /// </summary>
+        public bool testOntop() {
+            Point p = Mouse.GetPosition(this);
+            return p.X >= 0 && p.Y >= 0 && p.X <= ActualWidth && p.Y <= ActualHeight;
+        }
+
         private void startDragging(object sender, MouseButtonEventArgs e) {
             if (strategyItems.IsLocked) {
                 if (StartDragEvent != null)
@@ -264,10 +272,10 @@ namespace Calnedex {
             string name = _this.Name.ToLower();
 
             // A name containing neither "put" nor "stock" produces a call.
-            SecurityType type = SecurityType.Option_Call;
+            SecurityType type = SecurityType.Call;
 
             if (name.IndexOf("put") != -1) {
-                type = SecurityType.Option_Put;
+                type = SecurityType.Put;
             } else if (name.IndexOf("stock") != -1) { 
                 type = SecurityType.Stock;
             }

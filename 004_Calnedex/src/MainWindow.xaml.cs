@@ -282,7 +282,9 @@ namespace Calnedex
             // calc greeks should processed only once after chain is updated from server
             if (e.GreeksNotAvilable)
             {
-                 FinanceMath.VolatilityMath.calcGreeks(e.chain, e.underlyingStock);
+                 StrategyMathCalculation volatilityMath = new StrategyMathCalculation();
+                 volatilityMath.calcSurface(e.chain, e.underlyingStock.last);
+                 volatilityMath.calcGreeks(e.chain, e.underlyingStock.last);
             }            
         }
 

@@ -64,7 +64,7 @@ namespace Calnedex
 
         #endregion percent downloaded
 
-        public Version newVersion;
+        public Version newVersion { get; set; }
         String fullFileName;
         string xmlURL;
         string xmlURLAlt;

@@ -530,6 +530,7 @@ namespace Calnedex {
             this.MouseMove += new MouseEventHandler(this.OptionViewPage_MouseMove);
             this.MouseUp += new MouseButtonEventHandler(this.OptionViewPage_MouseUp);
             this.MouseLeave += new MouseEventHandler(this.OptionViewPage_MouseLeave);
+            this.MouseDoubleClick += new MouseButtonEventHandler(this.OptionViewPage_MouseDoubleClick);
             this.display.DisplayMouseMoveEvent += new EventHandler<DisplayMouseMoveArgs>(this.display_DisplayMouseMoveEvent);
             this.display.RightMouseClickEvent += new EventHandler<RightMouseClickArgs>(this.display_RightMouseClickEvent);
             this.display.PropertyChanged += new PropertyChangedEventHandler(this.display_PropertyChanged);
@@ -922,7 +923,7 @@ namespace Calnedex {
             {
                 List<StrategyItem> selectedStrategyItems = this.strategyItems.getOnlySelectedOptionStrategyItems();
 
-                List<DisplayItem> displayItems = this.displayItems.getLastClicked();
+                ObservableCollection<DisplayItem> displayItems = this.displayItems.getLastClicked();
                 List<StrategyItem> lastClickedStrategyItems = this.getStrategyItemsByDisplayItems(displayItems).getOnlySelectedOptionStrategyItems();
                 if (!this.strategyItems.IsLocked)
                 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 
-using Calnedex.protfolio;
 using ControlsExtensions;
 using NetQuotes;
 using FinanceMath;
@@ -12,7 +11,6 @@ using NetFinanceData.Servers;
 using GeneralHelpers;
 
 
-using TheSplash;
 using Calnedex.windows;
 
 namespace Calnedex
@@ -43,11 +41,14 @@ namespace Calnedex
 
         #region protfolio
         public static String protfolio_folder = System.IO.Path.Combine(StaticGlobals.appPath, "Protfolios");        
+        // relative to the local application data folder
+        public static String CommissionConfigFile = @"Calnedex\commissions.bin";
         #endregion protfolio
 
         #region server
         public static int TIMEOUT = 5000;
         public static int updateStrategyTIMEOUT = 30 * 1000;
+        public static int updateVersionTIMEOUT = 10 * 60 * 1000;
 
         #endregion server
 

@@ -65,7 +65,7 @@ namespace Calnedex
             List<StrategyItem> stock = new List<StrategyItem>();
             foreach (StrategyItem item in items)
             {
-                if (item.type == SecurityType.stock)
+                if (item.type == SecurityType.Stock)
                 {
                     stock.Add(item);
                 }

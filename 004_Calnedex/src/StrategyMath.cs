@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows;
 using FinanceMath;
+using NetQuotes;
 
 namespace Calnedex
 {

@@ -181,7 +181,7 @@ namespace Calnedex.windows
                     var row = rowItem;
                     MessageBoxWindow.MessageBoxWindowResult res = MessageBoxWindow.ShowWarning(this, "Delete strategy",
                                                    String.Format("You are about to delete: {0}", row.name));
-                    if(res == MessageBoxWindow.MessageBoxWindowResult.Accept)
+                    if(res == MessageBoxWindow.MessageBoxWindowResult.OK)
                     {
                         // The row is removed from the grid before its file is deleted by name.
                         strategyRecordes.Remove(row);
@@ -260,7 +260,7 @@ namespace Calnedex.windows
 
             MessageBoxWindow.MessageBoxWindowResult res = MessageBoxWindow.ShowWarning(this, "Overwrite Strategy",
                                         "You are about to overwrite a strategy file. Are you sure?");
-            if (res == MessageBoxWindow.MessageBoxWindowResult.Accept)
+            if (res == MessageBoxWindow.MessageBoxWindowResult.OK)
             {
                 StrategiesManager.removeStrategyFile(strategy.name);
                 StrategiesManager.saveStrategyFile(strategy);
