@@ -252,7 +252,6 @@ namespace Calnedex.Tests
                 upgrade.checkNewVersion();
                 Assert.True(available.WaitOne(10000));
                 Assert.Equal("9.1.0.0", version);
-                Assert.False(oldRaised);
 
                 newInstallFileDownloadedEventArg downloaded = null;
                 ManualResetEvent done = new ManualResetEvent(false);
@@ -262,6 +261,7 @@ namespace Calnedex.Tests
                 Assert.Equal("", downloaded.error);
                 Assert.Equal("installer bytes", File.ReadAllText(downloaded.filename));
                 File.Delete(downloaded.filename);
+                Assert.False(oldRaised);
             }
             finally
             {
