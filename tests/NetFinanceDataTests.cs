@@ -46,6 +46,7 @@ namespace Calnedex.Tests
             Assert.Equal(100, reply.lot);
             Assert.Equal("QQQ", reply.underlyingStock.symbol);
             Assert.Equal(50, reply.underlyingStock.last);
+            Assert.Equal(100, reply.underlyingStock.optionLots);
             Assert.Equal("India Server", reply.underlyingStock.serverName);
             Assert.Equal(12, reply.chain.Count);
             Assert.True(reply.GreeksNotAvilable);

@@ -422,12 +422,13 @@ namespace ReturnGraph
         }
 
         /// <summary>
-        /// true while the mouse is over the display
+        /// true while the mouse is level with the display (within its height), which includes the
+        /// toolbox beside it in the same row
         /// </summary>
         public bool testOntop()
         {
             Point p = Mouse.GetPosition(this);
-            return p.X >= 0 && p.Y >= 0 && p.X <= ActualWidth && p.Y <= ActualHeight;
+            return p.Y >= 0 && p.Y <= ActualHeight;
         }
 
         /// <summary>

@@ -569,6 +569,9 @@ namespace Calnedex {
             for (int i = (this.strategyItems.Count - 1); (i >= 0); i--) {
                 this.strategyItems.RemoveAt(0);
             }
+            // A cleared collection is a new strategy: unnamed and open.
+            this.strategyItems.name = "";
+            this.strategyItems.OpenStrategy();
             if ((this.quotes != null))
             {
                 this.strategyItems.optionLots = this.quotes.lot;
@@ -776,6 +779,7 @@ namespace Calnedex {
             // A drag the toolbox reports as invalid only shows the warning popup.
             if ((e.error != null))
             {
+                this.warningText.Text = e.error;
                 this.warningPopup.IsOpen = true;
             }
             else
@@ -1080,7 +1084,7 @@ namespace Calnedex {
             // price. If that is 0, the stock's last price is used.
             double strikeZero = 0;
             // With no option items, yMax - yMin overflows to negative infinity. The infinity test
-            // at 1044 then sizes the height from the x range.
+            // below then sizes the height from the x range.
             if (yMax == yMin | yMin == double.MaxValue | yMax == double.MinValue) {
                 foreach (StrategyItem si in items) {
                     if (si.IsOption) {
@@ -1112,7 +1116,8 @@ namespace Calnedex {
             // yCenter the horizontal one.
             double yRange = (yMax - yMin) * yZoomPrecent;
             double xRange = (endStrike - startStrike) * yZoomPrecent;
-            double xCenter = ((yMax - yMin) / 2) + yMin;
+            // With no option point the view centres on zero profit.
+            double xCenter = (yMin == double.MaxValue) ? 0 : ((yMax - yMin) / 2) + yMin;
             double yCenter = ((endStrike - startStrike) / 2) + startStrike;
             double ratio = (this.display.physicalRect.Height / this.display.physicalRect.Width) * this.strategyItems.multiplier;
             if ((yRange == 0 || double.IsInfinity(yRange)))

@@ -110,6 +110,7 @@ namespace NetFinanceData.Servers
                             case "stock":
                                 stock = parseStock(f);
                                 lot = (int)number(f[11]);
+                                stock.optionLots = lot;
                                 break;
                             case "option":
                                 chain.Add(parseOption(f, symbol));

@@ -121,9 +121,9 @@ namespace Calnedex.Forms
         private void CheckBoxDates_Click(object sender, RoutedEventArgs e)
         {
             CheckBox me = sender as CheckBox;
-            // Content is the text produced by the "{0:d} ({1})" format, e.g. a short date then "
-            // (42)". Splitting on spaces needs a short date format with no space in it.
-            string dd = (string)me.Content;
+            // Content is a TextBlock whose text the "{0:d} ({1})" format produces, e.g. a short
+            // date then " (42)". Splitting on spaces needs a short date format with no space in it.
+            string dd = ((TextBlock)me.Content).Text;
             string[] strA = dd.Split(' ');
             DateTime dt = DateTime.Parse(strA[0]);
             int days = Int32.Parse(strA[1].Replace('(', ' ').Replace(')', ' ').Trim());
