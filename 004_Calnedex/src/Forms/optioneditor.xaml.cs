@@ -122,10 +122,12 @@ namespace Calnedex.Forms
         {
             CheckBox me = sender as CheckBox;
             // Content is a TextBlock whose text the "{0:d} ({1})" format produces, e.g. a short
-            // date then " (42)". Splitting on spaces needs a short date format with no space in it.
+            // date then " (42)", in the culture of the box's Language (not CurrentCulture), so the
+            // date is parsed back in that culture. Splitting on spaces needs a short date format
+            // with no space in it.
             string dd = ((TextBlock)me.Content).Text;
             string[] strA = dd.Split(' ');
-            DateTime dt = DateTime.Parse(strA[0]);
+            DateTime dt = DateTime.Parse(strA[0], me.Language.GetEquivalentCulture());
             int days = Int32.Parse(strA[1].Replace('(', ' ').Replace(')', ' ').Trim());
             //dates have the same strike
             KeyValuePair<DateTime, int> kp = new KeyValuePair<DateTime, int>(dt, days);
