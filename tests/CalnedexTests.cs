@@ -117,6 +117,13 @@ namespace Calnedex.Tests
             Assert.Equal(-2, copy[1].amount);
             Assert.Equal(110, copy[1].optionQuote.strike);
             Assert.True(copy[1].IsOwned);
+
+            StrategyItem fractional = new StrategyItem(Chains.option(SecurityType.Put, 95, expiry, 1, 1.1), 2.5, 1.5);
+            foreach (StrategyItem item in new[] { Serializer.Clone(fractional), fractional.Copy() })
+            {
+                Assert.Equal(3.75, item.amount, 9);
+                Assert.Equal(1.5, item.multiplier);
+            }
         }
 
         [Fact]
@@ -180,6 +187,32 @@ namespace Calnedex.Tests
             Assert.All(items, i => Assert.Equal(SecurityType.Put, i.type));
             Assert.Equal(100, items[0].optionQuote.strike);
             Assert.Equal(105, items[1].optionQuote.strike);
+
+            // The calls can't be re-priced at 105, so the puts, the next variant, are re-priced
+            // where they stand.
+            List<OptionQuote> noCall105 = Chains.chain(101, new double[] { 90, 95, 100, 105, 110 }, expiry);
+            noCall105.RemoveAll(q => q.type == SecurityType.Call && q.strike == 105);
+            quotes = new MergedQuotes(Chains.stock(101), noCall105, 100);
+            strategies.getNextValidStrategy(quotes, bull, expiry, items);
+
+            Assert.All(items, i => Assert.Equal(SecurityType.Put, i.type));
+            Assert.Equal(new[] { 100.0, 105.0 }, new[] { items[0].optionQuote.strike, items[1].optionQuote.strike });
+            Assert.Same(noCall105.selectOptionByStrike(105).selectOptionsByType(SecurityType.Put)[0], items[1].quote);
+        }
+
+        [Fact]
+        public void StrategiesFirstLegBelowEveryStrikeOfItsTypeTakesTheLowest()
+        {
+            Strategies strategies = new Strategies();
+            StrategyType bull = strategies[0];
+            bull.activeStrategy = 1;
+            List<OptionQuote> chain = Chains.chain(90, new double[] { 90, 95, 100, 105 }, expiry);
+            chain.RemoveAll(q => q.type == SecurityType.Put && q.strike < 100);
+
+            List<StrategyItem> spread = strategies.getStrategy(new MergedQuotes(Chains.stock(90), chain, 100), bull, expiry);
+
+            Assert.All(spread, i => Assert.Equal(SecurityType.Put, i.type));
+            Assert.Equal(new[] { 100.0, 105.0 }, new[] { spread[0].optionQuote.strike, spread[1].optionQuote.strike });
         }
 
         [Fact]

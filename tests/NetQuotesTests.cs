@@ -45,6 +45,7 @@ namespace Calnedex.Tests
             quote.openInterest = 1234;
             quote.impliedVolatility = 0.31;
             quote.delta = -0.4;
+            quote.optionLots = 10.5;
 
             string path = Path.GetTempFileName();
             Serializer.Serialize(SerializeMode.Binary, quote, path);
@@ -57,7 +58,7 @@ namespace Calnedex.Tests
             Assert.Equal(far, read.expirationDate);
             Assert.Equal(2.5, read.bid);
             Assert.Equal(2.7, read.ask);
-            Assert.Equal(100, read.optionLots);
+            Assert.Equal(10.5, read.optionLots);
             Assert.Equal(1234, read.openInterest);
             Assert.Equal(0.31, read.impliedVolatility);
             Assert.Equal(-0.4, read.delta);

@@ -276,6 +276,10 @@ namespace ControlsExtensions
             public void addToCollection(GridLine gridLine, Canvas myCanvas, SolidColorBrush gridBrush)
             {
                 gridLine.addLineToCanvas(myCanvas, gridBrush);
+                // A new line takes the total already pushed to the others, which is pushed again only
+                // when it changes.
+                if (gridLine.Row != null) gridLine.Row.totalWidth = totalWidth_;
+                else gridLine.Column.totalHeight = totalHeight_;
                 this.Add(gridLine);
             }
 

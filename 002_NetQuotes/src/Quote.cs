@@ -61,7 +61,7 @@ namespace NetQuotes
             close = info.GetDouble("close"); change = info.GetDouble("change");
             low = info.GetDouble("low"); high = info.GetDouble("high");
             volume = info.GetDouble("volume");
-            optionLots = info.GetInt32("optionLots");
+            optionLots = info.GetDouble("optionLots");
             cultureString = info.GetString("cultureString");
         }
 

@@ -12,6 +12,7 @@ using System.Collections.ObjectModel;
 using ReturnGraph.Helpers;
 using GeneralHelpers;
 using System.Collections.Specialized;
+using System.Linq;
 
 namespace ReturnGraph
 {
@@ -448,6 +449,17 @@ namespace ReturnGraph
             switch (e.Action)
             {                
                 default:
+
+                    // A reset (a cleared collection) carries no old items, so every display item on
+                    // the canvas is taken off.
+                    if (e.Action == NotifyCollectionChangedAction.Reset)
+                    {
+                        foreach (DisplayItem item in viewCanvas.Children.OfType<DisplayItem>().ToList())
+                        {
+                            item.PropertyChanged -= new PropertyChangedEventHandler(OnDisplayItemChanged);
+                            viewCanvas.Children.Remove(item);
+                        }
+                    }
 
                     // check the new data sent
                     if (e.NewItems != null)

@@ -44,7 +44,7 @@ namespace ReturnGraph
             set
             {
                 isSelected_ = value;
-                OnPropertyChanged("isSelected");
+                OnPropertyChanged("IsSelected");
             }
         }
         public bool isEditable { get; set; }

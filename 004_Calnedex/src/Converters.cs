@@ -184,10 +184,12 @@ namespace Calnedex
       {
         frm = '-' + frm.Substring(1, frm.Length - 2);
       }
-      // Only a leading currency symbol is removed; a trailing % makes the parse fail.
-      if (frm.IndexOf(nfi.CurrencySymbol)==0)
+      // Only a leading currency symbol is removed, after the minus of a negative too; a trailing %
+      // makes the parse fail.
+      int symbolAt = frm.StartsWith("-") ? 1 : 0;
+      if (frm.IndexOf(nfi.CurrencySymbol)==symbolAt)
       {
-        frm = frm.Substring(nfi.CurrencySymbol.Length, frm.Length - nfi.CurrencySymbol.Length);
+        frm = frm.Remove(symbolAt, nfi.CurrencySymbol.Length);
       }
 
       if (double.TryParse(frm, out result))

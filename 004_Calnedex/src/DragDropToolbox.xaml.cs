@@ -159,9 +159,9 @@ namespace Calnedex {
         }
 
         private void DragDropToolbox_Loaded(object sender, RoutedEventArgs e) {
-            // This builds the grid with placeholder buttons only. Real dates appear when
-            // MergedQuotes changes.
-            this.updateDateButtons(null);
+            // This builds the grid from the quotes already bound; without them it holds
+            // placeholder buttons only, and real dates appear when MergedQuotes changes.
+            this.updateDateButtons(this.quotes);
         }
 
         private void SelectStrategy_Click(object sender, RoutedEventArgs e) {
@@ -294,6 +294,7 @@ namespace Calnedex {
             if (quotes != null)
                 dates = quotes.options.getOptionsDates();
 
+            datesGrid.Children.Clear();
             datesGrid.RowDefinitions.Clear();
             datesGrid.ColumnDefinitions.Clear();
 

@@ -636,12 +636,12 @@ namespace Calnedex {
                 return;
             }
             Point location = Mouse.GetPosition(this);
-            // One item under the cursor, or exactly one selected, opens the editor on the first
-            // item. Several items open a selector to choose from.
+            // One item under the cursor, or exactly one selected, opens the editor on that item.
+            // Several items open a selector to choose from.
             if ((e.items.Count == 1) || (e.items.getSelected().Count == 1))
             {
                 StrategyItem si = null;
-                this.displayItemDictionary.TryGetBySecond(e.items[0], out si);
+                this.displayItemDictionary.TryGetBySecond((e.items.Count == 1) ? e.items[0] : e.items.getSelected()[0], out si);
                 this.optionEditor.justOpened = true;
                 this.openOptionEditorForm(si, location);
             }

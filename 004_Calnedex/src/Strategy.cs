@@ -321,9 +321,9 @@ namespace Calnedex
 
       if (strategyItems.IsAutoStrategyInCollection())
       {
+        int old = strategies.activeStrategy;
         good = updateStrategy(quotes, strategies, strategyItems);
 
-        int old = strategies.activeStrategy;
         // Each failed attempt has already advanced the counter, and the setter wraps it to 0, so
         // the loop stops after one full cycle back to old.
         for (; !good && strategies.activeStrategy != old; good = updateStrategy(quotes, strategies, strategyItems)) ;
@@ -503,12 +503,14 @@ namespace Calnedex
       if (strikeIndex < 0)
       {
         // Converts the result to the nearest strike below. If the target lies below every strike,
-        // this gives -1 and the next line throws an exception.
+        // this gives -1, and there is no lower strike.
         strikeIndex = ~strikeIndex - 1;
       }
 
 
-      double sP = strikes[strikeIndex];
+      // A missing lower strike is far away like a missing higher one: Closest and Above take the
+      // strike above, and Below yields no option.
+      double sP = strikeIndex >= 0 ? strikes[strikeIndex] : -1.0E+10;
       // Stands in for a missing higher strike. For Closest it is far away and never chosen; for
       // Above it yields no option, so the method returns null.
       double sN = -1.0E+10;

@@ -291,7 +291,7 @@ namespace Calnedex
 
         public StrategyItem Copy()
         {
-            return new StrategyItem(quote, amount, multiplier);
+            return new StrategyItem(quote, amountSingle, multiplier);
         }
 
         /// <summary>
@@ -363,8 +363,8 @@ namespace Calnedex
           // quote is restored first, because the multiplier and IsOwned setters rebuild strings
           // from it.
           quote = (Quote)info.GetValue("quote", typeof(Quote));
-          amount = (int)info.GetValue("amount", typeof(int));
-          multiplier = (int)info.GetValue("multiplier", typeof(int));
+          amount = info.GetDouble("amount");
+          multiplier = info.GetDouble("multiplier");
           IsOwned = (bool)info.GetValue("IsOwned", typeof(bool));
         }
 

@@ -586,8 +586,8 @@ namespace Calnedex
     {
       name = info.GetString("name");
       symbol = info.GetString("symbol");
-      optionLots = info.GetInt32("optionLots");
-      multiplier = info.GetInt32("multiplier");
+      optionLots = info.GetDouble("optionLots");
+      multiplier = info.GetDouble("multiplier");
       stockQuote = (Quote)info.GetValue("stockQuote", typeof(Quote));
       updatedDate = info.GetDateTime("updatedDate");
       initalValue = info.GetDouble("initalValue");

@@ -50,8 +50,7 @@ namespace ReturnGraph.DisplayComponents
         public void createMarkers(SolidColorBrush markerBrush,PropertyChangedEventHandler OnDisplayItemChanged)
         {
             items = new List<Marker>();
-            // Pool size caps the number of points: updateMarkers indexes items by point index, so
-            // more than 300 points throws.
+            // Pool size caps the number of points: updateMarkers shows the first 300 points.
             for (int i = 0; i < 300; i++)
             {
                 items.Add(new Marker(8, 5, markerBrush));
@@ -76,7 +75,7 @@ namespace ReturnGraph.DisplayComponents
             }
 
             //display needed items
-            for (int i = 0; i < points.Count; i++)
+            for (int i = 0; i < points.Count && i < items.Count; i++)
             {
                 // Values are only written when they differ, so unchanged markers raise no change
                 // notifications.

@@ -107,6 +107,8 @@ namespace ReturnGraph.DisplayComponents
                     else
                         lables[i].Visibility = Visibility.Hidden;
                 }
+                else
+                    lables[i].Visibility = Visibility.Hidden;
             }
             for (int i = ticks.Count; i < lables.Length; i++)
                 lables[i].Visibility = Visibility.Hidden;

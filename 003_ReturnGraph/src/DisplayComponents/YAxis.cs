@@ -85,7 +85,7 @@ namespace ReturnGraph.DisplayComponents
 
                     // Each label reserves its height plus 3 pixels of margin on both sides; e.g. a
                     // 14-pixel label at 100 claims 90 to 110. A label that overlaps an earlier one
-                    // keeps its old position but stays visible.
+                    // is hidden.
                     if (!hittingPoints.TestAndAdd((int)(ypos - ySize / (2) - 3), (int)(ypos - ySize / 2 + ySize + 3)))
                     {
                         // Labels are right-aligned, their right edge sitting xpos pixels in from
@@ -93,7 +93,11 @@ namespace ReturnGraph.DisplayComponents
                         Canvas.SetLeft(lables[i], Width - xSize - xpos);
                         Canvas.SetTop(lables[i], (int)(ypos - ySize / 2));
                     }
+                    else
+                        lables[i].Visibility = Visibility.Collapsed;
                 }
+                else
+                    lables[i].Visibility = Visibility.Collapsed;
             }
 
             for (int i = ticks.Count; i < lables.Length; i++)

@@ -202,7 +202,8 @@ namespace Calnedex.windows
         /// </summary>
         void datagrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            if (strategyRecordes != null && (string)e.Column.Header == "Name")
+            // A cancelled edit (Escape) keeps the saved name and file.
+            if (strategyRecordes != null && (string)e.Column.Header == "Name" && e.EditAction == DataGridEditAction.Commit)
             {
                 var names = strategyRecordes.getStrategyNames();
 
@@ -343,8 +344,9 @@ namespace Calnedex.windows
             {
                 releaseHandle.Set();
 
-                // Polls every 100 ms until all pool threads exit; this blocks the caller, which is
-                // the UI thread when called from OnClosed or UpdateAll_Click.
+                // Polls every 100 ms until all pool threads exit. The caller is the UI thread (from
+                // OnClosed or UpdateAll_Click), so its pending work runs on each poll: a worker
+                // waiting in Dispatcher.Invoke can then finish.
                 while (threadPoolEx.runningThreads != 0)
                 {
                     var items = threadPoolEx.threads.Keys.ToArray();
@@ -355,6 +357,7 @@ namespace Calnedex.windows
                         var state = item.State as List<StrategyItemsCollection>;
                         Console.WriteLine("[strategyLoader] Waiting for: {0} to close", state[0].serverName);
                     }
+                    DispatcherHelper.DoEvents();
                     Thread.Sleep(100);
                 }
             }
@@ -449,14 +452,15 @@ namespace Calnedex.windows
                         update = new UpdateClass(server, symbolStrategies);
                         update.UpdatedEvent += function;
                         update.ProgressEvent += updateClass_ProgressEvents;
-                        update.execute();
 
-                        // States are set to InProgess after execute has started, so a fast
-                        // UpdatedEvent could set Ok or Bad first and then be overwritten here.
+                        // States are set to InProgess before execute starts, so a fast
+                        // UpdatedEvent sets Ok or Bad after it.
                         foreach (var item in symbolStrategies)
                         {
                             item.updateState = StrategyItemsCollection.UpdateState.InProgess;
                         }
+                        update.execute();
+
                         // Index 0 is releaseHandle, so a stop request wins over a completed update
                         // when both are set; on timeout WaitAny returns WaitTimeout and the loop
                         // moves on to the next symbol.
@@ -472,6 +476,11 @@ namespace Calnedex.windows
                     catch(Exception e)
                     {
                         Console.WriteLine(e.Message);
+                        foreach (var item in symbolStrategies)
+                        {
+                            item.updateState = StrategyItemsCollection.UpdateState.Bad;
+                            item.updateStateRemarks = e.Message;
+                        }
                     }
                     finally
                     {

@@ -60,7 +60,8 @@ namespace Calnedex.windows
             bt_Upgrade.IsEnabled = false;
             MessageBoxWindow.ShowOK(this, "Downloading has started, \n you will get notified when download is completed");        
             
-            while (bt_Upgrade.IsEnabled == false)
+            // Ends when the window closes, on a finished download or on abort.
+            while (bt_Upgrade.IsEnabled == false && IsVisible)
                 DispatcherHelper.DoEvents();
         }
 
