@@ -121,13 +121,13 @@ namespace Calnedex
             if (numStocks > 0)
             { 
                 comm += this[0].transactionCost;
-                comm += (double)this[0].perContractCost * (double)numStocks;
+                comm += this[0].perContractCost * numStocks;
             }
 
             if (numOptions > 0)
             {
                 comm += this[1].transactionCost;
-                comm += (double)this[1].perContractCost * (double)numOptions;
+                comm += this[1].perContractCost * numOptions;
             }
 
             return comm;

@@ -402,7 +402,7 @@ namespace Calnedex
             timer.Enabled = true;
             
             serversComboBox.SelectedItem = null;
-            serversComboBox.SelectedItem = (String)strategyItems.serverName;
+            serversComboBox.SelectedItem = strategyItems.serverName;
 
             if (serversComboBox.SelectedItem  != null)            
             {

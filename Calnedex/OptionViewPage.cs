@@ -325,7 +325,7 @@ namespace Calnedex {
                         e.chain.Remove(e.chain[i]);
                     }
                 }
-                this.quotes = new MergedQuotes(e.underlyingStock, e.chain, ((double)(e.lot)));
+                this.quotes = new MergedQuotes(e.underlyingStock, e.chain, e.lot);
                 this.Dispatcher.Invoke(new Action(()=>
                             {
                                 // A chain for a different symbol makes the current position
@@ -612,7 +612,7 @@ namespace Calnedex {
                     // Top and bottom are both scaled by the ratio of new to old multiplier, so the
                     // curve keeps its place on screen. For example, going from 1 to 2 with top
                     // -100 and bottom 300 gives top -200 and bottom 600.
-                    Double ratio = ((Double)num) / this.strategyItems.multiplier;
+                    Double ratio = num / this.strategyItems.multiplier;
                     Double ratio2 = ratio;
                     Double yRange = this.display.logicRect.Bottom - this.display.logicRect.Top;
                     Double yCenter = this.display.logicRect.Top + yRange / 2;
@@ -1088,22 +1088,22 @@ namespace Calnedex {
             if (yMax == yMin | yMin == double.MaxValue | yMax == double.MinValue) {
                 foreach (StrategyItem si in items) {
                     if (si.IsOption) {
-                        strikeZero = ((double)(si.optionQuote.strike));
+                        strikeZero = si.optionQuote.strike;
                     }
                     else {
-                        strikeZero = ((double)(si.quote.last));
+                        strikeZero = si.quote.last;
                     }
                 }
             }
             if ((this.quotes != null && strikeZero == 0))
             {
-                strikeZero = ((double)(this.quotes.stock.last));
+                strikeZero = this.quotes.stock.last;
             }
             double startStrike = 0;
             double endStrike = 0;
             if (strikes.Count > 0) {
-                startStrike = ((double)(strikes[0]));
-                endStrike = ((double)(strikes[(strikes.Count - 1)]));
+                startStrike = strikes[0];
+                endStrike = strikes[(strikes.Count - 1)];
             }
             // Fewer than two distinct strikes give a range of ±33% around the centre. For example,
             // 100 gives 67 to 133.

@@ -286,7 +286,7 @@ namespace Calnedex
           if (options.Count == 1)
           {
             quotes2.Add(options[0]);
-            amounts2.Add((double)amount);
+            amounts2.Add(amount);
           }
           else
           {
@@ -302,7 +302,7 @@ namespace Calnedex
         if (si.AutoStrategyTag is int)
         {
           si.quote = quotes2[i];
-          si.amount = (double)amounts2[i];
+          si.amount = amounts2[i];
           i++;
         }
       }
@@ -521,8 +521,8 @@ namespace Calnedex
       }
 
       double selectedStrike = -1;
-      double strikeN = Math.Abs((double)(strike - sN));
-      double strikeP = Math.Abs((double)(strike - sP));
+      double strikeN = Math.Abs(strike - sN);
+      double strikeP = Math.Abs(strike - sP);
 
       if (sd == SearchDirection.Closest)
       {

@@ -538,8 +538,8 @@ namespace Calnedex
                 gamma += i.optionQuote.gamma * i.amount;
                 vega += i.optionQuote.vega * i.amount;
                 theta += i.optionQuote.theta * i.amount;
-                ask += i.quote.ask * i.amount * ((Quote)i.optionQuote).optionLots;
-                bid += i.quote.bid * i.amount * ((Quote)i.optionQuote).optionLots;
+                ask += i.quote.ask * i.amount * i.optionQuote.optionLots;
+                bid += i.quote.bid * i.amount * i.optionQuote.optionLots;
             }
             else
             {

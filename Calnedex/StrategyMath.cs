@@ -83,7 +83,7 @@ namespace Calnedex
                 OptionMath om = new OptionMath();
                 OptionMath.PricingParameters pp = null;
 
-                if (item.quote is OptionQuote && ((OptionQuote)item.quote).isOption)
+                if (item.quote is OptionQuote && item.quote.isOption)
                 {
                     OptionQuote q = ((OptionQuote)item.quote);
                     // Once daysFromNow passes expiry, the option is priced with 0 days left, that
@@ -126,7 +126,7 @@ namespace Calnedex
 
                         // The cost is per lot-scaled contract and is multiplied by amount, so a
                         // short position earns the premium.
-                        result[i] = ((OptionQuote)item.quote).optionLots * item.amount * om.calcBlackScholes(stockPricesSamples[i], pp) - (item.amount * cost);
+                        result[i] = item.quote.optionLots * item.amount * om.calcBlackScholes(stockPricesSamples[i], pp) - (item.amount * cost);
                     }
                 }
                 else

@@ -92,14 +92,14 @@ namespace Calnedex
                     // Zero or negative days give a time of 0 years rather than a negative one.
                     if (oq.daysToExpire > 0)
                     {
-                        tbl = (double)oq.daysToExpire;
+                        tbl = oq.daysToExpire;
                     }
 
                     if(avg != -1)
                     {
                         // Rate 0 and starting guess 0.1; time is days over 365, for example 73
                         // days gives 0.2 years.
-                        oq.impliedVolatility = 100.0 * math.blackScholesImpliedVolatility(oq.type, oq.strike, S, (double)(tbl / 365), 0.0, avg, 0.1);
+                        oq.impliedVolatility = 100.0 * math.blackScholesImpliedVolatility(oq.type, oq.strike, S, tbl / 365, 0.0, avg, 0.1);
                     }
                     else
                     {

@@ -164,7 +164,7 @@ namespace ControlsExtensions
         {
             get
             {
-                return (Boolean)IsHighlighted;
+                return IsHighlighted;
             }
             set
             {

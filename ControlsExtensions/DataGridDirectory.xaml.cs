@@ -34,7 +34,7 @@ namespace ControlsExtensions
             Border border = (Border)dgc.Template.FindName("GridLinesBorder", dgc);
 			// Right and bottom edges only, so neighbouring cells share one line instead of drawing
 			// a double one.
-			border.BorderThickness = new Thickness(0d, 0d, (Double)GeneralHelpers.Crisp.dpiFactor, ((Double)GeneralHelpers.Crisp.dpiFactor));
+			border.BorderThickness = new Thickness(0d, 0d, GeneralHelpers.Crisp.dpiFactor, GeneralHelpers.Crisp.dpiFactor);
 
             Border border1 = (Border)dgc.Template.FindName("DataGridCellBorder", dgc);
 			border1.BorderThickness = new Thickness(GeneralHelpers.Crisp.dpiFactor);

@@ -301,7 +301,7 @@ namespace Calnedex.windows
                 var strategy = (StrategyItemsCollection)row.Item;
                 // A clone is handed out so the receiver can change it without altering the row
                 // shown here.
-                return (StrategyItemsCollection)Serializer.Clone(strategy);
+                return Serializer.Clone(strategy);
             }
             else
                 return null;

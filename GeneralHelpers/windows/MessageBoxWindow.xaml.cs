@@ -57,7 +57,7 @@ namespace GeneralHelpers.windows
 
         private static MessageBoxWindowResult show(FrameworkElement owner, string title, string message, bool canCancel)
         {
-            return (MessageBoxWindowResult)owner.Dispatcher.Invoke(new Func<MessageBoxWindowResult>(() =>
+            return owner.Dispatcher.Invoke(new Func<MessageBoxWindowResult>(() =>
             {
                 MessageBoxWindow box = new MessageBoxWindow(title, message, canCancel);
                 Window ownerWindow = owner as Window ?? Window.GetWindow(owner);

@@ -33,7 +33,7 @@ namespace ReturnGraph.DisplayComponents
         {
             ticks = getTicks(GlobalConsts.GridXAxisMinWidth);
 
-            updateTicks(ticks, (int)10);
+            updateTicks(ticks, 10);
             drawLabels(ticks, 10);
         }
 
@@ -46,7 +46,7 @@ namespace ReturnGraph.DisplayComponents
             if (lines == null)
                 return;
 
-            for (int i = 0; i < (int)ticks.Count && i < (int)lines.Length; i++)
+            for (int i = 0; i < ticks.Count && i < lines.Length; i++)
             {
                 // The half-pixel offset puts a one-pixel line in the middle of a pixel, so it is
                 // drawn sharp.
@@ -73,7 +73,7 @@ namespace ReturnGraph.DisplayComponents
             // Tracks the pixel spans already taken by labels so that overlapping labels are
             // hidden, not drawn on top of each other.
             HitTestVector hitV = new HitTestVector((int)scale.pixelMin - 1, (int)scale.pixelMax + 1);
-            for (int i = 0; i < (int)ticks.Count; i++)
+            for (int i = 0; i < ticks.Count; i++)
             {
                 // Assumes there are at least as many labels as ticks.
                 if (ticks[i].lable != "")

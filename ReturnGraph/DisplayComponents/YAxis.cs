@@ -36,7 +36,7 @@ namespace ReturnGraph.DisplayComponents
             {
                 // Adding 0.5 puts a one-pixel line on a pixel center so it renders crisp instead
                 // of blurred across two rows.
-                double ypos = (double)(ticks[i].pixPosition) + 0.5;
+                double ypos = ticks[i].pixPosition + 0.5;
                 lines[i].X1 = Width;
                 lines[i].X2 = Width - length;
                 lines[i].Y1 = ypos;
