@@ -226,11 +226,10 @@ namespace Calnedex {
         private void moveDatesBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             if (e.AddedItems.Count == 1 && e.AddedItems[0] is DateTime) {
                 DateTime newDate = (DateTime)e.AddedItems[0];
-                DateTime date = newDate;
-                timeGroups.moveGroupTime(date);
+                timeGroups.moveGroupTime(newDate);
                 // A real selection commits the move: the chosen date becomes the point that
                 // PopupLeave restores to.
-                timeGroups.originalDate = date;
+                timeGroups.originalDate = newDate;
             }
         }
 

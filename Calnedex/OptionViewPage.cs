@@ -279,11 +279,10 @@ namespace Calnedex {
             {
                 foreach (double strike in strikes)
                 {
-                    double x = ((double)(strike));
                     // Markers sit on the payoff curve at the nearest option expiry, not at the
                     // Days slider value.
-                    double y = StrategyMath.calcBlackScholesPoint(strategyItems, displayItemsDaysToExpiration, volatilityPrecent, x);
-                    points.Add(new Point(x, y));
+                    double y = StrategyMath.calcBlackScholesPoint(strategyItems, displayItemsDaysToExpiration, volatilityPrecent, strike);
+                    points.Add(new Point(strike, y));
                 }
             }
             display.markersPoints = points;
@@ -613,11 +612,10 @@ namespace Calnedex {
                     // curve keeps its place on screen. For example, going from 1 to 2 with top
                     // -100 and bottom 300 gives top -200 and bottom 600.
                     Double ratio = num / this.strategyItems.multiplier;
-                    Double ratio2 = ratio;
                     Double yRange = this.display.logicRect.Bottom - this.display.logicRect.Top;
                     Double yCenter = this.display.logicRect.Top + yRange / 2;
-                    Double botY = (yCenter + yRange / 2) * ratio2;
-                    Double topY = (yCenter - yRange / 2) * ratio2;
+                    Double botY = (yCenter + yRange / 2) * ratio;
+                    Double topY = (yCenter - yRange / 2) * ratio;
                     this.display.logicRect = new Rect(this.display.logicRect.Left, topY, this.display.logicRect.Width, botY - topY);
                     this.strategyItems.multiplier = num;
                     this.updateAllDisplayBoundedShapes();
@@ -881,10 +879,9 @@ namespace Calnedex {
                             if ((e.PropertyName == "quote"))
                             {
                                 SecurityShapeItem shape = di as SecurityShapeItem;
-                                StrategyItem csi = (sender as StrategyItem);
-                                if ((shape != null) && (csi != null))
+                                if ((shape != null) && (si != null))
                                 {
-                                    shape.setType(csi.quote.type);
+                                    shape.setType(si.quote.type);
                                 }
                                 List<KeyValuePair<System.DateTime, int>> closestExpieryDates = this.strategyItems.getQuotes().getOptionsDates();
                                 if ((closestExpieryDates.Count > 0))

@@ -29,12 +29,11 @@ namespace Calnedex
             double bestStrikeDelta = double.MaxValue;
             foreach (double availableStrike in allowedStrikes)
             {
-                double d = (double)availableStrike;
-                double delta = System.Math.Abs(d - strike);
+                double delta = System.Math.Abs(availableStrike - strike);
                 if (delta < bestStrikeDelta)
                 {
                     bestStrikeDelta = delta;
-                    bestStrike = d;
+                    bestStrike = availableStrike;
                 }
             }
             return bestStrike;
@@ -46,14 +45,13 @@ namespace Calnedex
             double bestStrikeDelta = double.MaxValue;
             foreach (double availableStrike in allowedStrikes)
             {
-                double d = (double)availableStrike;
-                var delta = d - strike;
+                var delta = availableStrike - strike;
                 // Only strikes at or above the price count; -1 means none qualify. Example:
                 // allowed 90, 100, 110 and price 101 gives 110.
                 if (delta < bestStrikeDelta && delta >= 0)
                 {
                     bestStrikeDelta = delta;
-                    bestStrike = d;
+                    bestStrike = availableStrike;
                 }
             }
             return bestStrike;
@@ -65,14 +63,13 @@ namespace Calnedex
             double bestStrikeDelta = double.MaxValue;
             foreach (double availableStrike in allowedStrikes)
             {
-                double d = (double)availableStrike;
-                var delta = d - strike;
+                var delta = availableStrike - strike;
                 // Mirror of the above, using distance -delta: allowed 90, 100, 110 and price 101
                 // gives 100.
                 if (-delta < bestStrikeDelta && delta <= 0)
                 {
                     bestStrikeDelta = -delta;
-                    bestStrike = d;
+                    bestStrike = availableStrike;
                 }
             }
             return bestStrike;

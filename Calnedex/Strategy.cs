@@ -337,8 +337,7 @@ namespace Calnedex
       strategies.activeStrategy = nullStrategy;
 
 
-      List<StrategyItem> items = null;
-      items = getStrategy(quotes, strategies, startingDate);
+      List<StrategyItem> items = getStrategy(quotes, strategies, startingDate);
       // When no variant can be built, the existing items are left as they are.
       if (items != null)
       {

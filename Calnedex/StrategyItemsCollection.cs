@@ -351,7 +351,6 @@ namespace Calnedex
         if(i.IsOption)
         {
           var f = quotes.options.selectOptionByStrike(i.optionQuote.strike).selectOptionByDate(i.optionQuote.expirationDate).selectOptionsByType(i.optionQuote.type);
-          var ff = quotes.options.selectOptionByStrike(i.optionQuote.strike);            
 
           if(f.Count == 1) 
           {

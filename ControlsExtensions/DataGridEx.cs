@@ -128,7 +128,6 @@ namespace ControlsExtensions
         void scrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             ScrollViewer scrollViewer = sender as ScrollViewer;
-            double verticalOffset = scrollViewer.VerticalOffset;
             double horizontalOffset = scrollViewer.HorizontalOffset;
             scrollViewer.ScrollToHorizontalOffset(Crisp.roundToDpi(horizontalOffset));
         }

@@ -71,14 +71,11 @@ namespace ControlsExtensions
         {
             double grdLeft = TrackerPosition;
             double thumbWidth = thumb.ActualWidth;
-            double thumbHeight = thumb.ActualHeight;
 
             theTextValue.Text = (SliderValue+AddToSliderValue).ToString()+Suffix;
             theTextValue.Measure(mx);
             theTextValue.UpdateLayout();
             Size tvValueDesiredSize = theTextValue.DesiredSize;
-            double tvValueWidth = theTextValue.Width;
-            double tvValueHeight = theTextValue.Height;
 
             double txtDisplayLeft = grdLeft + thumbWidth+1;
 

@@ -128,9 +128,7 @@ namespace Calnedex.Forms
             string dd = ((TextBlock)me.Content).Text;
             string[] strA = dd.Split(' ');
             DateTime dt = DateTime.Parse(strA[0], me.Language.GetEquivalentCulture());
-            int days = Int32.Parse(strA[1].Replace('(', ' ').Replace(')', ' ').Trim());
             //dates have the same strike
-            KeyValuePair<DateTime, int> kp = new KeyValuePair<DateTime, int>(dt, days);
             List<OptionQuote> qq = options.selectOptionByStrike(si.optionQuote.strike).selectOptionsByType(si.optionQuote.type).selectOptionByDate(dt);
             // The quote is switched only when exactly one quote matches; otherwise it is left as
             // it was.

@@ -178,14 +178,13 @@ namespace Calnedex.windows
                 var rowItem = datagridInstance.SelectedItems[0] as StrategyItemsCollection;
                 if (rowItem != null)
                 {
-                    var row = rowItem;
                     MessageBoxWindow.MessageBoxWindowResult res = MessageBoxWindow.ShowWarning(this, "Delete strategy",
-                                                   String.Format("You are about to delete: {0}", row.name));
+                                                   String.Format("You are about to delete: {0}", rowItem.name));
                     if(res == MessageBoxWindow.MessageBoxWindowResult.OK)
                     {
                         // The row is removed from the grid before its file is deleted by name.
-                        strategyRecordes.Remove(row);
-                        StrategiesManager.removeStrategyFile(row.name);
+                        strategyRecordes.Remove(rowItem);
+                        StrategiesManager.removeStrategyFile(rowItem.name);
                     }
                 }
             }

@@ -58,8 +58,6 @@ namespace ReturnGraph.DisplayComponents
         {
             this.axisBrush = axisBrush;
 
-            scale = this.scale;
-
             innerCanvas = new Canvas();
             Content = innerCanvas;
 

@@ -93,7 +93,6 @@ namespace ReturnGraph.DisplayComponents
 
                     Size desiredSize = lables[i].DesiredSize;
                     double width = desiredSize.Width;
-                    double height = desiredSize.Height;
 
                     double margin = 3;
                     // The span is shrunk by 3 pixels on each side, so neighbouring labels may
