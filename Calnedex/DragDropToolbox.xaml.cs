@@ -42,19 +42,19 @@ namespace Calnedex {
 
         private static void strategyItemsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
             DragDropToolbox _this = d as DragDropToolbox;
-            StrategyItemsCollection tmp = e.NewValue as StrategyItemsCollection;
-            if (tmp != null) {
+            StrategyItemsCollection newStrategyItems = e.NewValue as StrategyItemsCollection;
+            if (newStrategyItems != null) {
                 // The control subscribes to IsLocked changes on the new collection and applies its
                 // current lock state at once.
-                tmp.PropertyChanged += _this.strategyItems_PropertyChanged;
+                newStrategyItems.PropertyChanged += _this.strategyItems_PropertyChanged;
                 _this.updateLock();
             }
 
-            StrategyItemsCollection tmp2 = e.OldValue as StrategyItemsCollection;
-            if (tmp2 != null) {
+            StrategyItemsCollection oldStrategyItems = e.OldValue as StrategyItemsCollection;
+            if (oldStrategyItems != null) {
                 // The old collection is detached so a replaced collection no longer drives the
                 // lock state.
-                tmp2.PropertyChanged -= _this.strategyItems_PropertyChanged;
+                oldStrategyItems.PropertyChanged -= _this.strategyItems_PropertyChanged;
             }
         }
 
@@ -264,11 +264,11 @@ namespace Calnedex {
                 return;
             }
 
-            Border _this = sender as Border;
-            if (_this == null)
+            Border border = sender as Border;
+            if (border == null)
                 return;
 
-            string name = _this.Name.ToLower();
+            string name = border.Name.ToLower();
 
             // A name containing neither "put" nor "stock" produces a call.
             SecurityType type = SecurityType.Call;

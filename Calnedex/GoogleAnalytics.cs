@@ -30,9 +30,9 @@ namespace Calnedex
             browser.Navigated += new NavigatedEventHandler(
              delegate(object s, NavigationEventArgs e)
              {
-                 HTMLDocument doc5 = browser.Document as HTMLDocument;
-                 Console.WriteLine(doc5.body);
-                 Console.WriteLine(doc5.documentElement.outerHTML);
+                 HTMLDocument doc = browser.Document as HTMLDocument;
+                 Console.WriteLine(doc.body);
+                 Console.WriteLine(doc.documentElement.outerHTML);
                  return;
              });
             browser.Navigate(url);
@@ -67,11 +67,11 @@ namespace Calnedex
 
                 if (browser != null)
                 {
-                    HTMLDocument doc5 = browser.Document as HTMLDocument;
+                    HTMLDocument doc = browser.Document as HTMLDocument;
 
                     // The script is only called once the page contains this element, which avoids
                     // invoking trackEvent before the page is ready.
-                    IHTMLElement elem = doc5.getElementById("JavaTrackEvent");
+                    IHTMLElement elem = doc.getElementById("JavaTrackEvent");
 
                     if (elem != null)
                     {

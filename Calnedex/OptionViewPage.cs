@@ -176,12 +176,12 @@ namespace Calnedex {
             if (collection != null)
             {
                 // multiplier bindings
-                Binding tickerbinding = new Binding("multiplier");
+                Binding multiplierBinding = new Binding("multiplier");
                 // Inside a property-changed callback the property already returns the new value,
                 // so this binds to the same object as collection.
-                tickerbinding.Source = obj.strategyItems;
-                tickerbinding.Mode = BindingMode.OneWay;
-                obj.multiplierTextBox.SetBinding(TextBox.TextProperty, tickerbinding);
+                multiplierBinding.Source = obj.strategyItems;
+                multiplierBinding.Mode = BindingMode.OneWay;
+                obj.multiplierTextBox.SetBinding(TextBox.TextProperty, multiplierBinding);
                 foreach (StrategyItem si in collection)
                 {
                     si.PropertyChanged += new PropertyChangedEventHandler(obj.OnStrategyItemChanged);
@@ -490,20 +490,20 @@ namespace Calnedex {
             // callback adds a chart shape for each item.
             this.displayItems = new System.Collections.ObjectModel.ObservableCollection<DisplayItem>();
             this.strategyItems = new StrategyItemsCollection();
-            Binding binding1 = new Binding("logicRect");
-            binding1.Source = this;
-            binding1.Mode = BindingMode.TwoWay;
-            this.display.SetBinding(Display.LogicRectProperty, binding1);
-            binding1 = new Binding("physicalRect");
-            binding1.Source = this;
-            binding1.Mode = BindingMode.TwoWay;
-            this.display.SetBinding(Display.PhysicalRectProperty, binding1);
-            binding1 = new Binding("quotes");
-            binding1.Source = this;
-            this.dragAndDrop.SetBinding(DragDropToolbox.MergedQuotesProperty, binding1);
-            binding1 = new Binding("strategyItems");
-            binding1.Source = this;
-            this.dragAndDrop.SetBinding(DragDropToolbox.strategyItemsProperty, binding1);
+            Binding binding = new Binding("logicRect");
+            binding.Source = this;
+            binding.Mode = BindingMode.TwoWay;
+            this.display.SetBinding(Display.LogicRectProperty, binding);
+            binding = new Binding("physicalRect");
+            binding.Source = this;
+            binding.Mode = BindingMode.TwoWay;
+            this.display.SetBinding(Display.PhysicalRectProperty, binding);
+            binding = new Binding("quotes");
+            binding.Source = this;
+            this.dragAndDrop.SetBinding(DragDropToolbox.MergedQuotesProperty, binding);
+            binding = new Binding("strategyItems");
+            binding.Source = this;
+            this.dragAndDrop.SetBinding(DragDropToolbox.strategyItemsProperty, binding);
             Binding aBinding = new Binding();
             aBinding.Path = new PropertyPath(RangeBase.ValueProperty);
             aBinding.Source = this.dragAndDrop.VolatilitySlider.Slider;
@@ -516,15 +516,15 @@ namespace Calnedex {
             // setter redraws the curves from them.
             this.logicRect = new Rect(0, 200, 200, 20000);
 
-            binding1 = new Binding("displayItems");
-            binding1.Source = this;
-            binding1.Mode = BindingMode.TwoWay;
-            this.display.SetBinding(Display.DisplayItemsProperty, binding1);
+            binding = new Binding("displayItems");
+            binding.Source = this;
+            binding.Mode = BindingMode.TwoWay;
+            this.display.SetBinding(Display.DisplayItemsProperty, binding);
 
-            binding1 = new Binding("strategyItems");
-            binding1.Source = this;
-            binding1.Mode = BindingMode.TwoWay;
-            this.strategyTable.SetBinding(StrategyTable.StrategyItemsProperty, binding1);
+            binding = new Binding("strategyItems");
+            binding.Source = this;
+            binding.Mode = BindingMode.TwoWay;
+            this.strategyTable.SetBinding(StrategyTable.StrategyItemsProperty, binding);
             this.Loaded += new RoutedEventHandler(this.OptionViewPage_Loaded);
             this.MouseMove += new MouseEventHandler(this.OptionViewPage_MouseMove);
             this.MouseUp += new MouseButtonEventHandler(this.OptionViewPage_MouseUp);
@@ -1141,7 +1141,7 @@ namespace Calnedex {
         }
         
         #region INotify
-        private PropertyChangedEventHandler bb;
+        private PropertyChangedEventHandler propertyChanged;
         
         public event PropertyChangedEventHandler PropertyChanged
         {
@@ -1153,10 +1153,10 @@ namespace Calnedex {
                 // handler list in between, so no handler is lost.
                 do
                 {
-                    oldHandler = this.bb;
+                    oldHandler = this.propertyChanged;
                     targetHandler = ((PropertyChangedEventHandler)(Delegate.Combine(oldHandler, value)));
                 }
-                while ((System.Object)(Interlocked.CompareExchange(ref this.bb, targetHandler, oldHandler)) != (System.Object)(oldHandler));
+                while ((System.Object)(Interlocked.CompareExchange(ref this.propertyChanged, targetHandler, oldHandler)) != (System.Object)(oldHandler));
 
             }
             remove
@@ -1165,19 +1165,19 @@ namespace Calnedex {
                 PropertyChangedEventHandler targetHandler;
                 do
                 {
-                    oldHandler = this.bb;
+                    oldHandler = this.propertyChanged;
                     targetHandler = ((PropertyChangedEventHandler)(Delegate.Remove(oldHandler, value)));
                 }
-                while ((System.Object)(Interlocked.CompareExchange(ref this.bb, targetHandler, oldHandler)) != (System.Object)(oldHandler));
+                while ((System.Object)(Interlocked.CompareExchange(ref this.propertyChanged, targetHandler, oldHandler)) != (System.Object)(oldHandler));
             }
         }
 
         
         private void OnPropertyChanged(string property)
         {
-            if ((this.bb != null))
+            if ((this.propertyChanged != null))
             {
-                this.bb(this, new PropertyChangedEventArgs(property));
+                this.propertyChanged(this, new PropertyChangedEventArgs(property));
             }
         }
         #endregion

@@ -316,7 +316,7 @@ namespace Calnedex
     /// </summary>
     public void getNextValidStrategy(MergedQuotes quotes, StrategyType strategies, DateTime startingDate, StrategyItemsCollection strategyItems)
     {
-      int nullStrategy = strategies.activeStrategy;
+      int startStrategy = strategies.activeStrategy;
       bool good = false;
 
       if (strategyItems.IsAutoStrategyInCollection())
@@ -334,7 +334,7 @@ namespace Calnedex
       }
 
       // Resets the counter so the fresh search starts at the variant that was active on entry.
-      strategies.activeStrategy = nullStrategy;
+      strategies.activeStrategy = startStrategy;
 
 
       List<StrategyItem> items = getStrategy(quotes, strategies, startingDate);

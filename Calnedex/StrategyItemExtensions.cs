@@ -88,17 +88,17 @@ namespace Calnedex
         }
         public static ObservableCollection<StrategyItem> getItemsByStrike(this ICollection<StrategyItem> items, double strike)
         {
-            ObservableCollection<StrategyItem> stock = new ObservableCollection<StrategyItem>();
+            ObservableCollection<StrategyItem> sameStrike = new ObservableCollection<StrategyItem>();
             foreach (StrategyItem item in items)
             {
                 // Throws when any item has a null optionQuote, such as a stock leg, so pass only
                 // option legs.
                 if (item.optionQuote.strike == strike)
                 {
-                    stock.Add(item);
+                    sameStrike.Add(item);
                 }
             }
-            return stock;
+            return sameStrike;
         }
 
         /// <summary>

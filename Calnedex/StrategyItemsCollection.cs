@@ -342,7 +342,7 @@ namespace Calnedex
     {
       // return list of StrategyItems where the quotes couldnt be updated
 
-      var itemsForIBupdate = new List<StrategyItem>();
+      var itemsNotUpdated = new List<StrategyItem>();
 
       var itemsForQuotesUpdate = new Dictionary<StrategyItem, Quote>();
 
@@ -358,7 +358,7 @@ namespace Calnedex
           }
           else
           {
-            itemsForIBupdate.Add(i);
+            itemsNotUpdated.Add(i);
           }
         }
         else
@@ -367,7 +367,7 @@ namespace Calnedex
         }
       }
 
-      if(itemsForIBupdate.Count == 0)
+      if(itemsNotUpdated.Count == 0)
       {
         foreach(var i in this)
         { 
@@ -378,7 +378,7 @@ namespace Calnedex
       }
 
       //else the strategyview will have to update the items and then reexecute updateitems again
-      return itemsForIBupdate;
+      return itemsNotUpdated;
     }
 
     #region visible

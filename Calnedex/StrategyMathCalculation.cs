@@ -38,7 +38,7 @@ namespace Calnedex
                 // selection returns them. interpoliatePairs binary-searches this array by strike,
                 // so it must end up ascending by strike for the lookup to be meaningful.
                 List<StrikeVolatility> reliablePairs = getReliablePairs(quotes, S, dates[i].Key);
-                StrikeVolatility[] reliablePairsSumray = reliablePairs.ToArray();
+                StrikeVolatility[] reliablePairsArray = reliablePairs.ToArray();
                 List<OptionQuote> options = quotes.selectOptionByDate(dates[i].Key);
 
                 for (int j = 0; j < options.Count; j++)
@@ -48,7 +48,7 @@ namespace Calnedex
                     // pair for an expiry they get 0.
                     if (!isReliableVolatility(oq, S))
                     {
-                        oq.impliedVolatility = interpoliatePairs(reliablePairsSumray, oq.strike);
+                        oq.impliedVolatility = interpoliatePairs(reliablePairsArray, oq.strike);
                     }
                 }
             }

@@ -94,8 +94,8 @@ namespace ControlsExtensions
             Popup popup = Template.FindName("PART_Popup", this) as Popup;
             if (popup != null)
             {
-                popup.MouseLeave += new MouseEventHandler(moveDatesBox_MouseLeave);
-                popup.MouseEnter += new MouseEventHandler(moveDatesBox_MouseEnter);
+                popup.MouseLeave += new MouseEventHandler(popup_MouseLeave);
+                popup.MouseEnter += new MouseEventHandler(popup_MouseEnter);
             }
 
             ToggleButton toggle = Template.FindName("PART_Toggle", this) as ToggleButton;
@@ -109,7 +109,7 @@ namespace ControlsExtensions
             }
         }
 
-        void moveDatesBox_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        void popup_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
             // Leaving the popup drops any hover highlight and puts it back on the remembered item.
             highLight(defaultIndex);
@@ -147,7 +147,7 @@ namespace ControlsExtensions
             }
         }
 
-        void moveDatesBox_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        void popup_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
         }
     }

@@ -811,20 +811,20 @@ namespace ReturnGraph
         /// </summary>
         private void updateIntheMoneyRectangle()
         {
-            // calculate the position of the strike price on the display
-            double strikeLocation = xaxis.scale.convertValToPixel(stockPrice);
+            // calculate the position of the stock price on the display
+            double stockPriceLocation = xaxis.scale.convertValToPixel(stockPrice);
             // A Width cannot be negative, so a stock price left of the view gives an empty
             // rectangle; there is no upper limit, and the clip hides any overflow.
-            if (strikeLocation < 0)
+            if (stockPriceLocation < 0)
             {
-                strikeLocation = 0;
+                stockPriceLocation = 0;
             }
 
             //fix the rectagle to the base of the display - so it would look like we set its location
             Canvas.SetLeft(inTheMoneyRectangle, 0);
             Canvas.SetTop(inTheMoneyRectangle, 0);
 
-            inTheMoneyRectangle.Width = strikeLocation;
+            inTheMoneyRectangle.Width = stockPriceLocation;
             // The default physical rectangle has zero height, so Max keeps the height from going
             // to -1.
             inTheMoneyRectangle.Height = Math.Max(physicalRect.Height - 1, 0);

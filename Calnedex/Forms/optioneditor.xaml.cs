@@ -129,12 +129,12 @@ namespace Calnedex.Forms
             string[] strA = dd.Split(' ');
             DateTime dt = DateTime.Parse(strA[0], me.Language.GetEquivalentCulture());
             //dates have the same strike
-            List<OptionQuote> qq = options.selectOptionByStrike(si.optionQuote.strike).selectOptionsByType(si.optionQuote.type).selectOptionByDate(dt);
+            List<OptionQuote> matches = options.selectOptionByStrike(si.optionQuote.strike).selectOptionsByType(si.optionQuote.type).selectOptionByDate(dt);
             // The quote is switched only when exactly one quote matches; otherwise it is left as
             // it was.
-            if (qq.Count == 1)
+            if (matches.Count == 1)
             {
-                si.quote = qq[0];
+                si.quote = matches[0];
             }
 
             // The click has already toggled the box itself, so all boxes are reset from the quote.

@@ -107,8 +107,8 @@ namespace ReturnGraph.DisplayComponents
             Visibility = Visibility.Visible;
             // Opacity starts at 0.01 rather than 0 and is held at 1 after the second-long fade
             // ends.
-            Storyboard monthAppearance = slowAppearance();
-            monthAppearance.Begin();
+            Storyboard appearance = slowAppearance();
+            appearance.Begin();
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace ReturnGraph.DisplayComponents
         private Storyboard slowAppearance()
         {
             // Create the storyboard and apply it to this canvas.
-            Storyboard widerStoryboard = new Storyboard();
+            Storyboard storyboard = new Storyboard();
 
             // Opacity.
             DoubleAnimation opacityAnimation = new DoubleAnimation();
@@ -173,9 +173,9 @@ namespace ReturnGraph.DisplayComponents
             
             Storyboard.SetTarget(opacityAnimation, this);
             Storyboard.SetTargetProperty(opacityAnimation, new PropertyPath("(Opacity)"));
-            widerStoryboard.Children.Add(opacityAnimation);
+            storyboard.Children.Add(opacityAnimation);
 
-            return widerStoryboard;
+            return storyboard;
         }
 
     }
