@@ -248,8 +248,8 @@ namespace Calnedex
         {
             ConnectionStatus.Dispatcher.Invoke(new Action(() =>
            {
-               if (connected) ConnectionStatus.Fill = new SolidColorBrush(Colors.LightGreen);
-               else ConnectionStatus.Fill = new SolidColorBrush(Colors.Red);
+               if (connected) ConnectionStatus.Fill = connectedBrush;
+               else ConnectionStatus.Fill = disConnectedBrush;
            }));
         }
 
